@@ -1,0 +1,7 @@
+public static class PlayCenter
+{
+	public static void Authenticate()
+	{
+		GarnodorTools.PlayGames.Authenticate();
+	}
+}
