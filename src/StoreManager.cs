@@ -231,11 +231,13 @@ public class StoreManager : MonoBehaviour
 		}
 		PreviousPurchasedItems(purchases);
 		SetProductsAndPrices();
+		ProductRestoreFinished();
 	}
 	
 	void ProductListFalied(string error)
 	{
 		productListOk = false;
+		ProductRestoreFinished();
 	}
 	
 	void ProductPurchaseFailed(string error)
@@ -290,6 +292,8 @@ public class StoreManager : MonoBehaviour
 	
 	public void BtnRestore()
 	{
+		MessageBox.Show("PleaseWait", MessageBoxTypes.Wait, AlertTypes.Info);
+		GarnodorTools.IAB.queryInventory(OnlineSettings.ins.skus);
 	}
 	
 	void ProductRestoreFinished()

@@ -130,6 +130,21 @@ public class StoreTests
 	}
 
 	[Fact]
+	public void RestoreUnlocksTheBoughtCarBehindTheWaitBox()
+	{
+		BuyPaid("carLimo");
+		PlayerPrefs.DeleteAll();
+		Run("BtnRestore");
+		Assert.Contains("MessageBox/box/text: Please wait...", output.ToString());
+		Assert.True(UserPrefs.GetBool("Limo_Unlocked", false));
+		Assert.Null(Box);
+		IAB.connected = false;
+		Run("BtnRestore");
+		IAB.connected = true;
+		Assert.Null(Box);
+	}
+
+	[Fact]
 	public void FreeOffersPlaceCardsAndFooter()
 	{
 		Run("ShowFreeOffers", "ShowFreeOffers");
