@@ -84,12 +84,12 @@ public static class StoreScene
 		menu.coinLabel = Add<UILabel>(menuObj, "coins");
 		menu.ticketLabel = Add<UILabel>(menuObj, "tickets");
 		menu.footerFreeOffers = Add(menuObj, "footerFreeOffers");
-		foreach (string button in new[] { "BtnRateUs", "BtnPlusOne", "BtnInvite", "BtnMoreGames", "Balloon" })
+		foreach (string button in new[] { "BtnRateUs", "BtnPlusOne", "BtnInvite", "BtnMoreGames" })
 		{
 			Add(menu.footerFreeOffers, button);
 		}
 		Add<UITexture>(Add(menu.footerFreeOffers, "BtnGameOffer"), "Icon");
-		Add<UILabel>(GetChild.Object(menu.footerFreeOffers, "Balloon"), "Label");
+		Add(menu.footerFreeOffers, "Balloon", "Label");
 		menu.gameOfferId = Add(menuObj, "gameOfferId");
 
 		Add(null, "OnlineSettings").AddComponent<OnlineSettings>();

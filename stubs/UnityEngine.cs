@@ -365,7 +365,7 @@ namespace UnityEngine
 			foreach (Component component in obj.components)
 			{
 				component.destroyed = true;
-				invokes.RemoveAll(invoke => ReferenceEquals(invoke.owner, component));
+				(component as MonoBehaviour)?.CancelInvoke();
 			}
 			obj.destroyed = true;
 			GameObject.all.Remove(obj);
