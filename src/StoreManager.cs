@@ -634,7 +634,7 @@ public class StoreManager : MonoBehaviour
 		if (!state && currentProduct != string.Empty && currentProduct != "googleLogin")
 		{
 			FreePackData freePack = OnlineSettings.GetFreePackWithID(currentProduct);
-			if (freePack != null && !freePack.collected)
+			if (freePack != null && (!freePack.collected || currentProduct == "watchVideo"))
 			{
 				if (Time.realtimeSinceStartup > productTimer + 3)
 				{

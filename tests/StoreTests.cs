@@ -182,6 +182,9 @@ public class StoreTests
 		Run("BtnVideo", "wait 4", "OnApplicationPause false");
 		Assert.Equal(100, MainManager.playerCoin);
 		Assert.Contains("[ads] interstitial shown", output.ToString());
+		UserPrefs.SetInt("VideoWatchedTime", 0);
+		Run("ShowFreeOffers", "BtnVideo", "wait 4", "OnApplicationPause false");
+		Assert.Equal(200, MainManager.playerCoin);
 	}
 
 	[Fact]
