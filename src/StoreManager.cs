@@ -67,7 +67,7 @@ public class StoreManager : MonoBehaviour
 		GarnodorManager.authenticationSucceededEvent += PlayGameAuthenticationSucceeded;
 		GarnodorManager.authenticationFailedEvent += PlayGameAuthenticationFailed;
 		GarnodorManager.queryInventorySucceededEvent += ProductListReceived;
-		GarnodorManager.queryInventoryFailedEvent += ProductListFalied;
+		GarnodorManager.queryInventoryFailedEvent += ProductListFailed;
 	}
 	
 	void OnDisable()
@@ -77,7 +77,7 @@ public class StoreManager : MonoBehaviour
 		GarnodorManager.authenticationSucceededEvent -= PlayGameAuthenticationSucceeded;
 		GarnodorManager.authenticationFailedEvent -= PlayGameAuthenticationFailed;
 		GarnodorManager.queryInventorySucceededEvent -= ProductListReceived;
-		GarnodorManager.queryInventoryFailedEvent -= ProductListFalied;
+		GarnodorManager.queryInventoryFailedEvent -= ProductListFailed;
 	}
 	
 	void PlayGameAuthenticationSucceeded(string param)
@@ -194,7 +194,7 @@ public class StoreManager : MonoBehaviour
 		SoundManager.ins.PlayFromPool(AudioType.UI_BUTTON);
 	}
 	
-	void ProductPurchaseSucceded(string productId)
+	void ProductPurchaseSucceeded(string productId)
 	{
 		PurchaseSuccess(productId);
 		
@@ -234,7 +234,7 @@ public class StoreManager : MonoBehaviour
 		ProductRestoreFinished();
 	}
 	
-	void ProductListFalied(string error)
+	void ProductListFailed(string error)
 	{
 		productListOk = false;
 		ProductRestoreFinished();
@@ -284,7 +284,7 @@ public class StoreManager : MonoBehaviour
 		GarnodorTools.IAB.purchaseProduct(product, type, (success, message) =>
 		{
 			if (success)
-				ProductPurchaseSucceded(product);
+				ProductPurchaseSucceeded(product);
 			else
 				ProductPurchaseFailed(message);
 		});
